@@ -1,4 +1,3 @@
-using GridSystem;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -165,6 +165,7 @@ public class PlayerMovement : MonoBehaviour
     public void OnSprint(InputValue value)
     {
         // LEFT SHIFT: Sprint
+        isSprinting = value.isPressed;
     }
 
     public void OnShowGrid(InputValue value)
@@ -283,7 +284,7 @@ public class PlayerMovement : MonoBehaviour
         SetMouseGridPosition();
         // Mouse motion moves the camera only while a mouse button is held. The grid position is
         // updated on every move regardless.
-        if (isHoldingMouseLookBtn || isHoldingMouseMoveBtn || isHoldingMouseActionBtn)
+        if ((isHoldingMouseLookBtn || isHoldingMouseMoveBtn || isHoldingMouseActionBtn) && !isMoveLookingFrozen)
         {
             Vector2 moveValue = value.Get<Vector2>();
             cameraRig.OnMouseMove(moveValue);

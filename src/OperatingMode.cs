@@ -1,0 +1,7 @@
+/// <summary>
+/// What a machine is doing; items move only while it is moving.
+/// </summary>
+public enum OperatingMode
+{
+    moving
+}
