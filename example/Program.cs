@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 
 SceneManager.RegisterScene(0, FactoryScene.Build);
-Engine.StartGame();
+Engine.StartGame(typeof(GameManager).Assembly);
 Engine.RunFrames(1);
 string line;
 while ((line = Console.ReadLine()) != null)

@@ -89,6 +89,8 @@ public class ConveyCross : MachineBase
                 if (dist2Move > 0.01f)
                 {
                     MoveItem(i, dist2Move / pathLenght);
+                    // The zone flags follow each move, so an item behind sees the middle taken this tick.
+                    UpdatePositions();
                     lastTimeMoved[inPathInd] = Time.realtimeSinceStartup;
                 }
             }

@@ -22,11 +22,10 @@ namespace UnityEngine
         const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
         static int cloning;
 
-        /// <summary>Calls the [RuntimeInitializeOnLoadMethod] statics, then loads scene 0.</summary>
-        public static void StartGame()
+        /// <summary>Calls the [RuntimeInitializeOnLoadMethod] statics of the game's scripts, then loads scene 0.</summary>
+        public static void StartGame(Assembly scripts)
         {
-            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
-            foreach (Type type in assembly.GetTypes())
+            foreach (Type type in scripts.GetTypes())
             foreach (MethodInfo m in type.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                 if (m.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute))) m.Invoke(null, null);
             SceneManager.LoadScene(0);
