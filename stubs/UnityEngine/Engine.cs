@@ -80,7 +80,7 @@ namespace UnityEngine
         /// <summary>Awake on every component below the object that is active and has not woken yet.</summary>
         internal static void Wake(GameObject go)
         {
-            if (cloning > 0 || !go.activeInHierarchy) return;
+            if (cloning > 0 || go.destroyed || !go.activeInHierarchy) return;
             foreach (MonoBehaviour b in go.components.OfType<MonoBehaviour>().ToArray())
                 if (!b.awoken)
                 {
@@ -107,7 +107,7 @@ namespace UnityEngine
                 foreach (var (from, to) in map.Where(p => p.Key is Component && p.Key is not Transform).ToArray())
                     for (Type t = from.GetType(); t != typeof(MonoBehaviour) && t != typeof(Component) && t != typeof(Behaviour); t = t.BaseType)
                         foreach (FieldInfo f in t.GetFields(Members | BindingFlags.DeclaredOnly))
-                            if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized && !f.IsInitOnly)
+                            if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly)
                             {
                                 object value = f.GetValue(from);
                                 if (value is Object o && map.TryGetValue(o, out Object mapped)) f.SetValue(to, mapped);

@@ -120,11 +120,11 @@ namespace UnityEngine
         internal void DestroyTree()
         {
             if (destroyed) return;
+            destroyed = true;
+            foreach (Component c in components) c.destroyed = true;
+            all.Remove(this);
             foreach (Transform child in transform.children.ToArray()) child.gameObject.DestroyTree();
             transform.SetParent(null);
-            foreach (Component c in components) c.destroyed = true;
-            destroyed = true;
-            all.Remove(this);
         }
     }
 
