@@ -48,6 +48,7 @@ namespace UnityEngine
             if (layerMask == 0 || !new Plane(Vector3.up, Vector3.zero).Raycast(ray, out float enter) || enter > maxDistance)
                 return false;
             hit.point = ray.GetPoint(enter);
+            hit.point.y = 0f;
             return true;
         }
     }

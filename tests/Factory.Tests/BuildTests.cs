@@ -84,8 +84,14 @@ public class BuildTests : GameTest
         SelectionCell afterCross = Object.FindObjectsByType<SelectionCell>(FindObjectsSortMode.None)[3];
         Assert.Equal(DirectionalArrow.ArrowMovingDirection.In, afterCross.left.GetComponentInChildren<DirectionalArrow>().direction);
 
+        DirectionalArrow inward = afterCross.left.GetComponentInChildren<DirectionalArrow>();
+        Run("frames 10");
+        Assert.True(inward.transform.position.x > afterCross.left.transform.position.x + 0.05f);
+
         Run("MouseActionButton 0");
         Assert.Equal(5, Object.FindObjectsByType<MachineBase>(FindObjectsSortMode.None).Length);
+        Run("Exit");
+        Assert.Empty(Object.FindObjectsByType<DirectionalArrow>(FindObjectsSortMode.None));
     }
 
     [Fact]
