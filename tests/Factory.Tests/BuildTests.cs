@@ -140,6 +140,12 @@ public class BuildTests : GameTest
         BuildSystemBase build = Scene.buildSystem;
         Run("SelectSlot3");
         Assert.False(build.active);
+        Run("SelectSlot1", MouseAt(0, 22));
+        Assert.Equal("0, 22", Scene.infoPosition.text);
+        Assert.Empty(Selected());
+        Drag(0, 22, 0, 22);
+        Assert.Empty(Object.FindObjectsByType<MachineBase>(FindObjectsSortMode.None));
+        Run("Exit");
         Run("SelectSlot1", MouseAt(0, 0), "MouseActionButton 1", MouseAt(3, 0), "Exit");
         Assert.Equal(Row(0, 3), Selected());
         Assert.True(build.active);
