@@ -50,7 +50,7 @@ namespace UnityEngine
         }
 
         static List<MonoBehaviour> Running() => GameObject.all.Where(g => g.activeInHierarchy)
-            .SelectMany(g => g.components).OfType<MonoBehaviour>().Where(b => b.awoken && b.enabled && b != null).ToList();
+            .SelectMany(g => g.components).OfType<MonoBehaviour>().Where(b => b.awoken && b != null).ToList();
 
         static void Call(MonoBehaviour b, string method)
         {
@@ -105,7 +105,7 @@ namespace UnityEngine
                 GameObject copy = CopyTree(source, map);
                 copy.name = source.name + "(Clone)";
                 foreach (var (from, to) in map.Where(p => p.Key is Component && p.Key is not Transform).ToArray())
-                    for (Type t = from.GetType(); t != typeof(MonoBehaviour) && t != typeof(Component) && t != typeof(Behaviour); t = t.BaseType)
+                    for (Type t = from.GetType(); t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
                         foreach (FieldInfo f in t.GetFields(Members | BindingFlags.DeclaredOnly))
                             if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly)
                             {

@@ -13,7 +13,7 @@ namespace UnityEngine.InputSystem
         public T Get<T>() => (T)value;
     }
 
-    public class PlayerInput : Behaviour
+    public class PlayerInput : Component
     {
         /// <summary>
         /// The host's part: calls On{action} on every component of this object, with the value where

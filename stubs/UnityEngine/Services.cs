@@ -10,7 +10,7 @@ using System.Text.Json.Serialization.Metadata;
 
 namespace UnityEngine
 {
-    public class Camera : Behaviour
+    public class Camera : Component
     {
         public const int pixelWidth = 1920, pixelHeight = 1080;
         public float fieldOfView = 60f;
@@ -54,7 +54,7 @@ namespace UnityEngine
     }
 
     /// <summary>A rectangular grid: cell n spans n to n + 1 cell sizes from the grid's position.</summary>
-    public class Grid : Behaviour
+    public class Grid : Component
     {
         public Vector3 cellSize = Vector3.one;
 

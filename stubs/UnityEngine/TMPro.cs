@@ -3,12 +3,12 @@ using UnityEngine;
 
 namespace TMPro
 {
-    public class TextMeshProUGUI : Behaviour
+    public class TextMeshProUGUI : Component
     {
         public string text = "";
     }
 
-    public class TMP_InputField : Behaviour
+    public class TMP_InputField : Component
     {
         public string text = "";
     }
