@@ -5,16 +5,6 @@ using Object = UnityEngine.Object;
 
 public class BuildTests : GameTest
 {
-    private static void Drag(int fromX, int fromZ, int toX, int toZ)
-    {
-        Run(MouseAt(fromX, fromZ), "MouseActionButton 1", MouseAt(toX, toZ), "MouseActionButton 0");
-    }
-
-    private static MachineBase MachineAt(int x, int z)
-    {
-        return Scene.factory.gridOccupancy[new Vector3Int(x, 0, z)].machine;
-    }
-
     private static Vector3Int[] Selected()
     {
         return Object.FindObjectsByType<SelectionCell>(FindObjectsSortMode.None)
@@ -40,7 +30,7 @@ public class BuildTests : GameTest
         Assert.Contains(first.outputPoints[0], Scene.factory.connsOccupancy[new Vector3(0.5f, 0f, 0f)].connectPoints);
 
         Drag(1, 0, 1, 0);
-        Assert.Equal(2, Object.FindObjectsByType<MachineBase>(FindObjectsSortMode.None).Length);
+        Assert.Equal(2, Machines().Length);
         Drag(0, 2, 3, 2);
         Assert.Equal(Row(2, 0, 1, 2, 3), Row(2, 0, 1, 2, 3).Where(Scene.factory.gridOccupancy.ContainsKey));
         Assert.Same(MachineAt(3, 2).inputPoints[0], MachineAt(2, 2).outputPoints[0].inputPoint);
@@ -58,7 +48,7 @@ public class BuildTests : GameTest
 
         Run("DestructionModeToggle");
         Drag(0, 0, 1, 1);
-        Assert.Equal(new[] { third }, Object.FindObjectsByType<MachineBase>(FindObjectsSortMode.None));
+        Assert.Equal(new[] { third }, Machines());
         Assert.True(item == null);
         Assert.Null(third.inputPoints[0].outputPoint);
         Assert.DoesNotContain(Scene.factory.connsOccupancy.Values.SelectMany(c => c.connectPoints), removedPoints.Contains);
@@ -89,7 +79,7 @@ public class BuildTests : GameTest
         Assert.True(inward.transform.position.x > afterCross.left.transform.position.x + 0.05f);
 
         Run("MouseActionButton 0");
-        Assert.Equal(5, Object.FindObjectsByType<MachineBase>(FindObjectsSortMode.None).Length);
+        Assert.Equal(5, Machines().Length);
         Run("Exit");
         Assert.Empty(Object.FindObjectsByType<DirectionalArrow>(FindObjectsSortMode.None));
     }
@@ -144,13 +134,13 @@ public class BuildTests : GameTest
         Assert.Equal("0, 22", Scene.infoPosition.text);
         Assert.Empty(Selected());
         Drag(0, 22, 0, 22);
-        Assert.Empty(Object.FindObjectsByType<MachineBase>(FindObjectsSortMode.None));
+        Assert.Empty(Machines());
         Run("Exit");
         Run("SelectSlot1", MouseAt(0, 0), "MouseActionButton 1", MouseAt(3, 0), "Exit");
         Assert.Equal(Row(0, 3), Selected());
         Assert.True(build.active);
         Run("MouseActionButton 0");
-        Assert.Empty(Object.FindObjectsByType<MachineBase>(FindObjectsSortMode.None));
+        Assert.Empty(Machines());
         Run("Exit");
         Assert.False(build.active);
         Assert.Empty(Selected());

@@ -114,7 +114,7 @@ public class CameraAndPanelTests : GameTest
         Run("MoveKeyboard 1 0", "frames 5", "QuitGame", "frames 1");
         Assert.NotSame(first, Scene);
         Assert.True(first.rig == null);
-        Assert.Empty(Object.FindObjectsByType<MachineBase>(FindObjectsSortMode.None));
+        Assert.Empty(Machines());
         Assert.Equal(0f, Rig.position.x);
     }
 }

@@ -50,6 +50,24 @@ public abstract class GameTest : IDisposable
     }
 
     /// <summary>
+    /// A left-button press on one cell and its release on another, as a player drags.
+    /// </summary>
+    protected static void Drag(int fromX, int fromZ, int toX, int toZ)
+    {
+        Run(MouseAt(fromX, fromZ), "MouseActionButton 1", MouseAt(toX, toZ), "MouseActionButton 0");
+    }
+
+    protected static MachineBase MachineAt(int x, int z)
+    {
+        return Scene.factory.gridOccupancy[new Vector3Int(x, 0, z)].machine;
+    }
+
+    protected static MachineBase[] Machines()
+    {
+        return UnityEngine.Object.FindObjectsByType<MachineBase>(FindObjectsSortMode.None);
+    }
+
+    /// <summary>
     /// A conveyor cross from the example's template, placed on the grid as a build places it.
     /// </summary>
     protected static ConveyCross Cross(int x, int z, float yaw = 0f)

@@ -4,15 +4,9 @@ using System.Linq;
 using TMPro;
 using UnityEngine;
 using Xunit;
-using Object = UnityEngine.Object;
 
 public class SaveLoadTests : GameTest
 {
-    private static MachineBase[] Machines()
-    {
-        return Object.FindObjectsByType<MachineBase>(FindObjectsSortMode.None);
-    }
-
     private string SaveFile(string name)
     {
         return Path.Combine(dataPath, name + ".fact");
@@ -21,24 +15,27 @@ public class SaveLoadTests : GameTest
     [Fact]
     public void ALoadedSaveBringsBackTheViewAndTheMachines()
     {
-        Run("SelectSlot1", "RotateObj", MouseAt(0, 0), "MouseActionButton 1", "MouseActionButton 0", "RotateObj", "RotateObj", "RotateObj");
-        Run(MouseAt(0, 1), "MouseActionButton 1", "MouseActionButton 0", MouseAt(1, 1), "MouseActionButton 1", "MouseActionButton 0");
+        Run("SelectSlot1", "RotateObj");
+        Drag(0, 0, 0, 0);
+        Run("RotateObj", "RotateObj", "RotateObj");
+        Drag(0, 1, 0, 1);
+        Drag(1, 1, 1, 1);
         Run("MoveKeyboard 1 0", "frames 5", "MoveKeyboard 0 0", "Zoom 1", "frames 1", "Zoom 0", "frames 300");
         Vector3 rig = Scene.rig.transform.position, camera = Scene.camera.transform.localPosition;
         Run("SaveLoadUI", "type first", "click Save");
         Assert.True(File.Exists(SaveFile("first")));
 
-        Run("Exit", "DestructionModeToggle", MouseAt(0, 1), "MouseActionButton 1", "MouseActionButton 0", "Exit");
+        Run("Exit", "DestructionModeToggle");
+        Drag(0, 1, 0, 1);
+        Run("Exit");
         Run("MoveKeyboard 0 1", "frames 5", "MoveKeyboard 0 0", "Zoom 1", "frames 1", "Zoom 0");
         Run("SaveLoadUI", "type first", "click Load", "frames 300");
 
         Assert.True(Vector3.Distance(rig, Scene.rig.transform.position) < 0.001f);
         Assert.True(Vector3.Distance(camera, Scene.camera.transform.localPosition) < 0.001f);
-        MachineBase[] machines = Machines();
         Assert.Equal(new[] { (0, 0, 90), (0, 1, 0), (1, 1, 0) },
-            machines.Select(m => ((int)m.transform.position.x, (int)m.transform.position.z, Mathf.RoundToInt(m.transform.rotation.eulerAngles.y))).OrderBy(m => m));
-        MachineBase left = Scene.factory.gridOccupancy[new Vector3Int(0, 0, 1)].machine, right = Scene.factory.gridOccupancy[new Vector3Int(1, 0, 1)].machine;
-        Assert.Same(right.inputPoints[0], left.outputPoints[0].inputPoint);
+            Machines().Select(m => ((int)m.transform.position.x, (int)m.transform.position.z, Mathf.RoundToInt(m.transform.rotation.eulerAngles.y))).OrderBy(m => m));
+        Assert.Same(MachineAt(1, 1).inputPoints[0], MachineAt(0, 1).outputPoints[0].inputPoint);
     }
 
     [Fact]
@@ -57,7 +54,8 @@ public class SaveLoadTests : GameTest
     public void SaveNamesFollowTheCurrentFileAndRefuseOthersWithoutForce()
     {
         Assert.True(SaveSystem.Save("xx"));
-        Run("SelectSlot1", MouseAt(0, 0), "MouseActionButton 1", "MouseActionButton 0");
+        Run("SelectSlot1");
+        Drag(0, 0, 0, 0);
         Assert.True(SaveSystem.Save("a"));
         Assert.Equal(new[] { "xx.fact" }, Directory.GetFiles(dataPath).Select(Path.GetFileName));
         Assert.Contains("\"UniqueID\": 1", File.ReadAllText(SaveFile("xx")));
