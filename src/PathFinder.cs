@@ -297,7 +297,8 @@ public class PathFinder
         }
 
         // First steps are tried in this order: the preferred axis toward the goal, then z toward
-        // the goal, then z away, then x away. When distanceZ is 0, the z-toward step goes to +z.
+        // the goal, then z away, then x toward, then x away. When distanceZ is 0, the z-toward step
+        // goes to +z.
         if(!originValid)
         {
             _originCell = _startPos;
@@ -309,6 +310,13 @@ public class PathFinder
         {
             _originCell = _startPos;
             _originCell.z += (distanceZ < 0 ? 1 : -1);
+            originValid = pfqIsValidCell(_originCell);
+        }
+
+        if(!originValid && distanceX != 0)
+        {
+            _originCell = _startPos;
+            _originCell.x += (distanceX < 0 ? -1 : 1);
             originValid = pfqIsValidCell(_originCell);
         }
 

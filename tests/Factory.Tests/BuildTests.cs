@@ -105,6 +105,12 @@ public class BuildTests : GameTest
         Assert.Empty(pathFinder.finalPath);
         pathFinder.findPathQuickSearch(new Vector3Int(0, 0, 3), new Vector3Int(3, 0, 3));
         Assert.Equal(Row(3, 3, 2, 1, 0), pathFinder.finalPath);
+
+        Cross(0, 2);
+        Cross(-1, 1);
+        pathFinder.findPathQuickSearch(new Vector3Int(0, 0, 1), new Vector3Int(2, 0, 6));
+        Assert.Equal(new Vector3Int(2, 0, 6), pathFinder.finalPath.First());
+        Assert.Equal(new Vector3Int(1, 0, 1), pathFinder.finalPath[^2]);
     }
 
     [Fact]
