@@ -88,10 +88,13 @@ public class UIManager : MonoBehaviour {
 
     public void OnSaveBtnClicked() {
         string filePath = fileNameOutput.text;
+        // Another save's name is refused without force, and then the panel stays open.
+        if (!SaveSystem.Save(filePath, false)) {
+            return;
+        }
         isShowingLoadSave = false;
         loadSave.SetActive(isShowingLoadSave);
         toggleShowHideLoadSave.Invoke(isShowingLoadSave);
-        SaveSystem.Save(filePath, false);
     }
 
     public void OnUpdateInfoPosition(string text) {

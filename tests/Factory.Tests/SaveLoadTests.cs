@@ -74,5 +74,7 @@ public class SaveLoadTests : GameTest
         Run("SaveLoadUI", "type ", "click Load");
         Assert.True(Scene.uiManager.isShowingLoadSave);
         Assert.True(SaveSystem.Load("xx.fact"));
+        Run("SaveLoadUI", "type yy", "click Save");
+        Assert.True(Scene.uiManager.isShowingLoadSave);
     }
 }
