@@ -98,6 +98,8 @@ public class PlayerMovement : MonoBehaviour
         }
         else {
             SetMouseOnGridLayer(false);
+            // No cell is stored off the floor, so coming back onto the same cell updates again.
+            mouseGridPosition = new Vector3Int(int.MinValue, 0, int.MinValue);
             uiManager.OnUpdateInfoPosition("-");
         }
     }
