@@ -116,6 +116,9 @@ public class ConstructEffect : MonoBehaviour
             original.Key.GetComponent<Renderer>().material = original.Value;
         }
         originalMaterials.Clear();
+        // The effect's material copies are no longer on any renderer.
+        newMaterials.ForEach(mat => Destroy(mat));
+        newMaterials.Clear();
     }
 
     /// <summary>
