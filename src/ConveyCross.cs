@@ -88,7 +88,7 @@ public class ConveyCross : MachineBase
                 float dist2Move = Mathf.Min(boost * speed * GameManager.Instance.globalSpeedMultiplier * Time.deltaTime, CalcDistAhead(item));
                 if (dist2Move > 0.01f)
                 {
-                    MoveItem(i, dist2Move / pathLenght);
+                    MoveItem(i, dist2Move / pathLength);
                     // The zone flags follow each move, so an item behind sees the middle taken this tick.
                     UpdatePositions();
                     lastTimeMoved[inPathInd] = Time.realtimeSinceStartup;
@@ -135,7 +135,7 @@ public class ConveyCross : MachineBase
 
         // The shorter path length is used for both paths so one distance maps to the same fraction
         // on each.
-        pathLenght = Mathf.Min(pathsToFollowArray[0].pathLenght, pathsToFollowArray[1].pathLenght);
+        pathLength = Mathf.Min(pathsToFollowArray[0].pathLength, pathsToFollowArray[1].pathLength);
     }
 
     public override void AddItem(Item itemToAdd)

@@ -7,7 +7,7 @@ using UnityEngine;
 public class ItemPathToFollow
 {
     public Vector3[] points;
-    public float pathLenght;
+    public float pathLength;
 
     public ItemPathToFollow(InputPoint from, OutputPoint to, int pointsInPath, float worldCellSize, float itemsSize)
     {
@@ -22,7 +22,7 @@ public class ItemPathToFollow
         }
         for (int i = 1; i < pointsInPath; i++)
         {
-            pathLenght += Vector3.Distance(points[i - 1], points[i]);
+            pathLength += Vector3.Distance(points[i - 1], points[i]);
         }
     }
 
@@ -31,7 +31,7 @@ public class ItemPathToFollow
     /// </summary>
     public Vector3 GetPoint(float fraction)
     {
-        float distance = fraction * pathLenght;
+        float distance = fraction * pathLength;
         for (int i = 1; i < points.Length; i++)
         {
             float segment = Vector3.Distance(points[i - 1], points[i]);

@@ -18,7 +18,7 @@ public abstract class MachineBase : MonoBehaviour
     public bool isEmpty = true;
     public OperatingMode mode = OperatingMode.moving;
     public List<Item> ItemsIn = new List<Item>();
-    public float pathLenght;
+    public float pathLength;
     protected ItemPathToFollow[] pathsToFollowArray;
     public InputPoint[] inputPoints;
     public OutputPoint[] outputPoints;

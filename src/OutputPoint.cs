@@ -16,7 +16,7 @@ public class OutputPoint : ConnectPointBase
     /// </summary>
     public override float CalcSpace(Item item)
     {
-        float left = (1f - item.itemPathPosition) * parentMachine.pathLenght;
+        float left = (1f - item.itemPathPosition) * parentMachine.pathLength;
         return inputPoint == null ? left : left + inputPoint.CalcSpace(item);
     }
 

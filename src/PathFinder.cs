@@ -48,7 +48,7 @@ public class PathFinder
     private int minVerticalDistance = 18;
     //=============================================
 
-    public PathFinder(FactoryManager _factoryManager, int _turnPenalty = 9, int _turneMultiplier = 4)
+    public PathFinder(FactoryManager _factoryManager, int _turnPenalty = 9, int _turnMultiplier = 4)
     {
         factoryManager = _factoryManager;
         gridOccupancy = _factoryManager.gridOccupancy;
@@ -56,7 +56,7 @@ public class PathFinder
         minGridBound = _factoryManager.minGridBound;
         maxGridBound = _factoryManager.maxGridBound;
         turnPenalty = _turnPenalty;
-        turnMultiplier = _turneMultiplier;
+        turnMultiplier = _turnMultiplier;
     }
 
     /// <summary>
@@ -245,7 +245,7 @@ public class PathFinder
     {
         turnPenalty = _turnCost > 0 ? _turnCost : turnPenalty;
 
-        int cicles = 0;
+        int cycles = 0;
         int maxIterations = 0;
         bool success = false;
         pfqCell destinationCell = new pfqCell();
@@ -357,7 +357,7 @@ public class PathFinder
         // therefore stops at the first state that reaches _endPos, which need not be the cheapest.
         while(pfqCellsToCheck.Count > 0 && !success)
         {
-            cicles++;
+            cycles++;
             pfqCell _origin = pfqCellsToCheck[0];
             pfqCellsToCheck.RemoveAt(0);
 

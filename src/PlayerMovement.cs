@@ -38,7 +38,7 @@ public class PlayerMovement : MonoBehaviour
     // DEBUG
     //=====================================
     GameObject numbersGrid;
-    bool isShowindNumbersGrid = false;
+    bool isShowingNumbersGrid = false;
     //=====================================
 
     public void Start()
@@ -174,10 +174,10 @@ public class PlayerMovement : MonoBehaviour
     {
         if(isShowingUI)
             return;
-        if (isShowindNumbersGrid)
+        if (isShowingNumbersGrid)
         {
              numbersGrid.SetActive(false);
-             isShowindNumbersGrid = false;
+             isShowingNumbersGrid = false;
         }
         else {
             // The number grid is built once on first use and then only shown or hidden.
@@ -189,7 +189,7 @@ public class PlayerMovement : MonoBehaviour
                     buildSystem.worldCellSize, 3);
             }
             numbersGrid.SetActive(true);
-            isShowindNumbersGrid = true;
+            isShowingNumbersGrid = true;
         }
     }
 

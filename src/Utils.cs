@@ -161,11 +161,11 @@ public static class Utils {
         float y = bounds.size.y;
         float z = bounds.size.z;
 
-        DedugDrawTri(pivot, x, y, z, boundColor, showDebugLineTime);
+        DebugDrawTri(pivot, x, y, z, boundColor, showDebugLineTime);
         // This corner is (min.x, max.y, max.z), so negated y and z point back into the box.
-        DedugDrawTri(pivot + new Vector3(0f, y, z), x, -y, -z, boundColor, showDebugLineTime);
-        DedugDrawTri(pivot + new Vector3(x, 0f, z), -x, y, -z, boundColor, showDebugLineTime);
-        DedugDrawTri(pivot + new Vector3(x, y, 0f), -x, -y, z, boundColor, showDebugLineTime);
+        DebugDrawTri(pivot + new Vector3(0f, y, z), x, -y, -z, boundColor, showDebugLineTime);
+        DebugDrawTri(pivot + new Vector3(x, 0f, z), -x, y, -z, boundColor, showDebugLineTime);
+        DebugDrawTri(pivot + new Vector3(x, y, 0f), -x, -y, z, boundColor, showDebugLineTime);
     }
 
     public static void DebugDrawPoint(Vector3 position, float boxSize, Color? color = null,
@@ -204,7 +204,7 @@ public static class Utils {
                Vector3.Distance(a.center, farPointOnBox) - a.size.x;
     }
 
-    public static void DedugDrawTri(Vector3 pivot, float x, float y,
+    public static void DebugDrawTri(Vector3 pivot, float x, float y,
         float z, Color lineColor, float showDebugLineTime = 60f) {
         Vector3 right = new Vector3(x, 0f, 0f);
         Vector3 up = new Vector3(0, y, 0f);
