@@ -246,7 +246,7 @@ public class PathFinder
         turnPenalty = _turnCost > 0 ? _turnCost : turnPenalty;
 
         int cycles = 0;
-        int maxIterations = 0;
+        int peakCellsToCheckCount = 0;
         bool success = false;
         pfqCell destinationCell = new pfqCell();
 
@@ -381,9 +381,9 @@ public class PathFinder
                 throw new System.Exception(string.Format("List too big. Max size: {0}; list size: {1}", maxPfqCellsToCheckSize, pfqCellsToCheck.Count));
             }
 
-            if(maxIterations < pfqCellsToCheck.Count)
+            if(peakCellsToCheckCount < pfqCellsToCheck.Count)
             {
-                maxIterations = pfqCellsToCheck.Count;
+                peakCellsToCheckCount = pfqCellsToCheck.Count;
             }
         }
 

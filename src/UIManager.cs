@@ -78,18 +78,18 @@ public class UIManager : MonoBehaviour {
     public void OnLoadBtnClicked() {
         // Load is skipped for an empty name, but save has no such check.
         if (fileNameOutput.text != "") {
-            string filePath = fileNameOutput.text;
+            string fileName = fileNameOutput.text;
             isShowingLoadSave = false;
             loadSave.SetActive(isShowingLoadSave);
             toggleShowHideLoadSave.Invoke(isShowingLoadSave);
-            SaveSystem.Load(filePath);
+            SaveSystem.Load(fileName);
         }
     }
 
     public void OnSaveBtnClicked() {
-        string filePath = fileNameOutput.text;
+        string fileName = fileNameOutput.text;
         // Another save's name is refused without force, and then the panel stays open.
-        if (!SaveSystem.Save(filePath, false)) {
+        if (!SaveSystem.Save(fileName, false)) {
             return;
         }
         isShowingLoadSave = false;

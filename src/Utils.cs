@@ -79,9 +79,9 @@ public static class Utils {
 
         TextAnchor anchor = _verticalDir ? TextAnchor.MiddleLeft : TextAnchor.LowerCenter;
         TextAlignment alignment = _verticalDir ? TextAlignment.Left : TextAlignment.Center;
-        GameObject parent1 = new GameObject(objName);
-        parent1.transform.position = _center;
-        Transform parent = parent1.transform;
+        GameObject lineObject = new GameObject(objName);
+        lineObject.transform.position = _center;
+        Transform parent = lineObject.transform;
 
         int nums = 0;
         // Only every _step-th index gets its number. Indices between get _fillInBetween in a font
@@ -113,7 +113,7 @@ public static class Utils {
             nums = (nums + 1) % _step;
         }
 
-        return parent1;
+        return lineObject;
     }
 
     public static GameObject[] GetGameObjectChildren(GameObject gameObj, string nameStartsWith) {
