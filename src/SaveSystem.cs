@@ -103,8 +103,7 @@ public class SaveSystem
         // The name is recorded before the file is read. A read or parse failure then still leaves
         // it as the target for later unnamed saves.
         currentSaveFile = _fileName;
-        string data_string = System.IO.File.ReadAllText(file);
-        _saveData = JsonUtility.FromJson<SaveData>(data_string);
+        _saveData = JsonUtility.FromJson<SaveData>(System.IO.File.ReadAllText(file));
 
         HandleLoadData();
         return true;
