@@ -22,6 +22,9 @@ namespace UnityEngine
         const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
         static int cloning;
 
+        /// <summary>Unity's rule for a serialized field: public, or marked [SerializeField].</summary>
+        internal static bool IsSerialized(FieldInfo field) => field.IsPublic || field.IsDefined(typeof(SerializeField));
+
         /// <summary>Calls the [RuntimeInitializeOnLoadMethod] statics of the game's scripts, then loads scene 0.</summary>
         public static void StartGame(Assembly scripts)
         {
@@ -107,7 +110,7 @@ namespace UnityEngine
                 foreach (var (from, to) in map.Where(p => p.Key is Component && p.Key is not Transform).ToArray())
                     for (Type t = from.GetType(); t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
                         foreach (FieldInfo f in t.GetFields(Members | BindingFlags.DeclaredOnly))
-                            if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly)
+                            if (IsSerialized(f) && !f.IsInitOnly)
                             {
                                 object value = f.GetValue(from);
                                 if (value is Object o && map.TryGetValue(o, out Object mapped)) f.SetValue(to, mapped);

@@ -155,7 +155,7 @@ namespace UnityEngine
             if (info.Kind != JsonTypeInfoKind.Object) return;
             info.Properties.Clear();
             foreach (FieldInfo f in info.Type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                if ((f.IsPublic || f.IsDefined(typeof(SerializeField))))
+                if (Engine.IsSerialized(f))
                 {
                     JsonPropertyInfo property = info.CreateJsonPropertyInfo(f.FieldType, f.Name);
                     property.Get = f.GetValue;
