@@ -109,12 +109,12 @@ public static class Host
         }
         foreach (MachineBase machine in Object.FindObjectsByType<MachineBase>(FindObjectsSortMode.None))
         {
-            text.Append($"machine {machine.name} at {Utils.WorldToGridCell(machine.transform.position, 1f)} turned {machine.transform.rotation.eulerAngles.y:F0}");
+            text.Append($"machine {machine.name} at {Utils.WorldToGridCell(machine.transform.position, scene.buildSystem.worldCellSize)} turned {machine.transform.rotation.eulerAngles.y:F0}");
             text.AppendLine(string.Concat(machine.ItemsIn.Select(item => $"; item on path {item.pathToFollowIndex} at {item.itemPathPosition:F2}")));
         }
         foreach (SelectionCell cell in Object.FindObjectsByType<SelectionCell>(FindObjectsSortMode.None))
         {
-            text.Append($"selected {Utils.WorldToGridCell(cell.transform.position, 1f)}");
+            text.Append($"selected {Utils.WorldToGridCell(cell.transform.position, scene.buildSystem.worldCellSize)}");
             foreach (GameObject side in new[] { cell.top, cell.right, cell.bottom, cell.left })
             {
                 DirectionalArrow arrow = side.GetComponentInChildren<DirectionalArrow>();
